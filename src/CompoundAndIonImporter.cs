@@ -12,6 +12,7 @@ namespace ImporterClassLibrary
     using QuantifyClassLibrary;
     using UtilityClassLibrary;
     using Limits = UtilityClassLibrary.Limits<float>;
+    using Actions = CompoundDatabaseClassLibrary.Actions;
 
     public class CompoundAndIonImporter : BaseImporter, ISingleImportable
     {

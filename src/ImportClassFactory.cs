@@ -12,7 +12,7 @@ using ImporterClassLibrary;
 
 using ConeVoltageConversionClassLibrary;
 
-using static CompoundDatabaseClassLibrary.Actions;
+using CompoundDatabaseClassLibrary.Actions;
 
 namespace ImporterClassLibrary
 {

@@ -2,6 +2,7 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Text;
+using System.Data;
 using CompoundDatabaseClassLibrary;
 using CompoundDatabaseClassLibrary.Actions;
 using ImporterClassLibrary.Preferences;
@@ -273,7 +274,7 @@ namespace ImporterClassLibrary
             {
                 if (success)
                 {
-                    Report.Output(UtilityClassLibrary.Reporter.MODE.GENERAL, Summary());
+                    Report.Output(Reporter.MODE.GENERAL, Summary());
                 }
                 Report.CloseLogFile();
             }

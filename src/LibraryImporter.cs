@@ -98,6 +98,14 @@ namespace ImporterClassLibrary
 			return false;
 		}
 
+		/// <summary>
+		/// The records are valid once ImportFile has filled recordList.
+		/// </summary>
+		public virtual bool IsDataValid()
+		{
+			return recordList != null;
+		}
+
 		protected void UpdateProgress(float val)
 		{
 			if (Reporter.ProgressUpdater != null)

@@ -163,7 +163,7 @@ namespace ImporterClassLibrary
 			}
 
 			{
-				Report.Output(Reporter.MODE.WARN, ResourceMgr.GetString("ErrorNoMSMethodFunctionTypes"), 
+				Report.Output(Reporter.MODE.WARNING, ResourceMgr.GetString("ErrorNoMSMethodFunctionTypes"), 
 								Report.Format(msMethodFileName), 
 								Report.Format(CompoundDatabase.GetAcquisitionMode(transMode))
 						);
@@ -373,7 +373,7 @@ namespace ImporterClassLibrary
 			}
 			if (compoundNameP.Length == 0)
 			{
-				Report.Output(Reporter.MODE.WARN, ResourceMgr.GetString("ErrorCompoundWithNoName"),	
+				Report.Output(Reporter.MODE.WARNING, ResourceMgr.GetString("ErrorCompoundWithNoName"),	
 						Report.Format(funcNumber.ToString()),
 						Report.Format((float)(channel+1)), 
 						ResourceMgr.GetString("ImportModeMSMethodFile"));
@@ -429,7 +429,7 @@ namespace ImporterClassLibrary
 			if (akey == null)
 			{
 				// Report only one of these per compound-ionmode.
-				Report.Records.Add(compoundName, new RecordItem(Reporter.MODE.WARN, 
+				Report.Records.Add(compoundName, new RecordItem(Reporter.MODE.WARNING, 
 						ResourceMgr.GetString("ErrorMaximumAcquisitions"),	
 						Report.Format(compoundName), Report.Format(ionModeStr)));
 				Report.Records.Add(compoundName, new RecordItem(Reporter.MODE.GENERAL, 
@@ -459,7 +459,7 @@ namespace ImporterClassLibrary
 			if (ionModeID == -1)
 			{
 				int funcNumber = msMethod.GetFunctionNumber(acqFunc);
-				Report.Records.Add(compoundNameP, new RecordItem(Reporter.MODE.WARN, ResourceMgr.GetString("ErrorInvalidIonModeForMS"),	
+				Report.Records.Add(compoundNameP, new RecordItem(Reporter.MODE.WARNING, ResourceMgr.GetString("ErrorInvalidIonModeForMS"),	
 						Report.Format(compoundName), Report.Format(funcNumber.ToString()), 
 						Report.Format((float)channel), Report.Format(ionMode)));
 				return false;
@@ -470,7 +470,7 @@ namespace ImporterClassLibrary
 				if (iod == null)
 				{
 					int funcNumber = msMethod.GetFunctionNumber(acqFunc);
-					Report.Records.Add(compoundNameP, new RecordItem(Reporter.MODE.WARN, ResourceMgr.GetString("ErrorUnsupportedIonModeForInstrumentForMS"),	
+					Report.Records.Add(compoundNameP, new RecordItem(Reporter.MODE.WARNING, ResourceMgr.GetString("ErrorUnsupportedIonModeForInstrumentForMS"),	
 							Report.Format(compoundName),Report.Format(funcNumber.ToString()),  Report.Format((float)channel), 
 							Report.Format(MSGlobals.CurrentInstrument.InstrumentName), Report.Format(ionMode)));
 					return false;
@@ -580,7 +580,7 @@ namespace ImporterClassLibrary
 						(productRange.IsWithinRange(Convert.ToSingle(mad["ProductMass"]))==0))
 					{
 						int funcNumber = msMethod.GetFunctionNumber(acqFunc);
-						Report.Records.Add(compoundName, new RecordItem(Reporter.MODE.WARN, ResourceMgr.GetString("ErrorMRMAcquisitionsExistsMS"), 
+						Report.Records.Add(compoundName, new RecordItem(Reporter.MODE.WARNING, ResourceMgr.GetString("ErrorMRMAcquisitionsExistsMS"), 
 							Report.Format(compoundName), Report.Format(ionModeStr), Report.Format(funcNumber.ToString()), Report.Format((float)channel),
 							Report.Format(parentMass), Report.Format(productMass)));
 						
@@ -616,7 +616,7 @@ namespace ImporterClassLibrary
 					if ((parentRange.IsWithinRange(Convert.ToSingle(sad["Mass"]))==0) )
 					{
 						int funcNumber = msMethod.GetFunctionNumber(acqFunc);
-						Report.Records.Add(compoundName, new RecordItem(Reporter.MODE.WARN, ResourceMgr.GetString("ErrorSIRAcquisitionsExistsMS"), 
+						Report.Records.Add(compoundName, new RecordItem(Reporter.MODE.WARNING, ResourceMgr.GetString("ErrorSIRAcquisitionsExistsMS"), 
 							Report.Format(compoundName), Report.Format(ionModeStr), Report.Format(funcNumber.ToString()), Report.Format((float)channel),
 							Report.Format(parentMass)));
 						

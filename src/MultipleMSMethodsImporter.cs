@@ -146,7 +146,7 @@ namespace ImporterClassLibrary
                         MSMethodImporter importer = nameMap[name];
                         // Arguments are the name, the file that repeats it and the file where it
                         // first appeared.
-                        Report.Output(Reporter.MODE.WARN, ResourceMgr.GetString("ErrorDuplicateCompound"),
+                        Report.Output(Reporter.MODE.WARNING, ResourceMgr.GetString("ErrorDuplicateCompound"),
                     Report.Format(name), Report.Format(im.MSMethodFileName), Report.Format(importer.MSMethodFileName));
                         if (importPrefsGeneral.StopOnError)
                         {

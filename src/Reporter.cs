@@ -1,7 +1,7 @@
 using System;
 using System.Text;
 using System.IO;
-using UtilityClassLibrary.Logger;
+using static UtilityClassLibrary.Logger;
 using UtilityClassLibrary;
 
 namespace ImporterClassLibrary

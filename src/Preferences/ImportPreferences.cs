@@ -84,11 +84,15 @@ namespace ImporterClassLibrary.Preferences
 
         /// <summary>
         /// Saves settings to the registry on both Dispose and finalization, so a discarded object
-        /// still writes its values back.
+        /// still writes its values back; not while the runtime shuts down, when Mono's registry
+        /// can no longer save.
         /// </summary>
         private void Dispose(bool d)
         {
-            WriteToRegistry();
+            if (d || !Environment.HasShutdownStarted)
+            {
+                WriteToRegistry();
+            }
 
         }
 
