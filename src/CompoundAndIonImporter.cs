@@ -158,6 +158,9 @@ namespace ImporterClassLibrary
             this.importMode = importMode;
             this.importer = importer;
             this.actionDataManager = new ActionDataManager(targetDB);
+            // ImportManager writes the analysis and method that this importer's action data holds.
+            if (analysis != null) this.actionDataManager.AnalysisTablesActionData.AnalysisData.DataList.Add(analysis);
+            if (method != null) this.actionDataManager.ChromatographyTablesActionData.MethodData.DataList.Add(method);
 
             this.importer.Report = this.Report;
         }

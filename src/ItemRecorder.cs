@@ -56,6 +56,8 @@ namespace ImporterClassLibrary
                     }
                 }
             }
+            // Flushes: records sent once are not sent again by a later call.
+            reportDetails = new KeyedList<string, List<RecordItem>>();
         }
     }
 }

@@ -57,6 +57,9 @@ namespace ImporterClassLibrary
             quanMethod = new CQuanMethod();
             analysisData = analysis;
             methodData = method;
+            // ImportManager writes the analysis and method that this importer's action data holds.
+            if (analysis != null) actionDataManager.AnalysisTablesActionData.AnalysisData.DataList.Add(analysis);
+            if (method != null) actionDataManager.ChromatographyTablesActionData.MethodData.DataList.Add(method);
         }
 
         /// <summary>

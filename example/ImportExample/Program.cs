@@ -73,6 +73,7 @@ options:
                 new[] { "ES+", "ES-", "APCI+", "APCI-" }, new Limits<double>(2.0, 2048.0),
                 new Limits<int>(2, 150), new Limits<int>(1, 80), 5);
             MSGlobals.CurrentInstrument = instrument;
+            Reporter.ProgressUpdater = percent => Console.Error.Write("\rProgress: {0,3:0}%", percent);
 
             string targetFileName = Path.GetFullPath(inputs[0]);
             string kind = inputs[1];
@@ -122,6 +123,10 @@ options:
                         {
                             method = factory.CreateMethodActionData();
                             method["Name"] = rest[3];
+                            if (analysis != null)
+                            {
+                                analysis["MethodID"] = method;
+                            }
                         }
                         importer = ImportClassFactory.CreateMSandQuanMethodImporter(targetDB, transMode, ionModes,
                             Path.GetFullPath(rest[0]), Path.GetFullPath(rest[1]), analysis, method, instrument, conversionData);
@@ -153,6 +158,7 @@ options:
                     success = importer is ISingleImportable
                         ? manager.StartImport((ISingleImportable)importer)
                         : manager.StartImport((IMultipleImportable)importer);
+                    Console.Error.WriteLine();
                     Report(importer.Report, manager.Summary(), targetFileName);
                 }
                 if (sourceDB != null)
