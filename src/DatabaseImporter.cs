@@ -829,7 +829,7 @@ namespace ImporterClassLibrary
 
                 if (methodIDMap.TryGetValue(dataRow.QuantitationDetails_MethodID, out methodData) == false)
                 {
-                    Report.Output(Reporter.MODE.ERROR, "Error: Unable to import MethodBlob - No matching Method Found");
+                    Report.Output(Reporter.MODE.ERROR, "Error: Unable to import QuantitationDetails - No matching Method Found");
                     return false;
                 }
 

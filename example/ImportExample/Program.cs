@@ -28,7 +28,7 @@ kinds:
             (.csv .txt .tab delimited, .xls .xlsx Excel, .xml XML)
   nist <COMPOUNDS_ONLY|COMPOUNDS_AND_IONDETAILS_SIR|COMPOUNDS_AND_IONDETAILS_TOF> <folder>
   masslynx <COMPOUNDS_ONLY|COMPOUNDS_AND_IONDETAILS_SIR|COMPOUNDS_AND_IONDETAILS_TOF> <file>
-  method <ms method file> <quan method file> [analysis name] [method name]
+  method <ms method file> <quan method file> [analysis name] [method name] [column name]
   methods <ms method file>...
   quanoptimise <ms method file>...
   quanoptimise-folder <folder> <file-name pattern>
@@ -127,6 +127,18 @@ options:
                             {
                                 analysis["MethodID"] = method;
                             }
+                        }
+                        if (rest.Count > 4)
+                        {
+                            // The application keeps the columns: the named one is added to the target first.
+                            ColumnData column = factory.CreateColumnActionData();
+                            column["Name"] = rest[4];
+                            using (DBUpdater updater = new DBUpdater(targetDB, null))
+                            {
+                                updater.ActionsFactory.CreateColumnInsertAction(column);
+                                updater.RunActions();
+                            }
+                            method["ColumnID"] = column;
                         }
                         importer = ImportClassFactory.CreateMSandQuanMethodImporter(targetDB, transMode, ionModes,
                             Path.GetFullPath(rest[0]), Path.GetFullPath(rest[1]), analysis, method, instrument, conversionData);
