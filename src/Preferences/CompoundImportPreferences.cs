@@ -1,92 +1,16 @@
 using System;
-using Microsoft.Win32;
 
 namespace ImporterClassLibrary.Preferences
 {
     /// <summary>
-    /// Preferences for importing compounds; both modes default to adding new items and updating
-    /// existing ones.
+    /// Preferences for importing compounds (and their groups); both modes default to adding new
+    /// items and updating existing ones.
     /// </summary>
-    public class CompoundImportPreferences : ImportPreferences
+    public class CompoundImportPreferences : MethodImportPreferences
     {
-
-        #region Keybase
-
         protected override String Keybase
         {
             get { return "CompoundImportPreferences"; }
         }
-
-        #endregion ///////////////////////////////////////////////////////////////
-
-        #region Fields
-
-        protected IMPORT_MODE_NEW_ITEM newItemimportMode = IMPORT_MODE_NEW_ITEM.ADD;
-
-        protected IMPORT_MODE_EXISTING_ITEM existingItemimportMode = IMPORT_MODE_EXISTING_ITEM.UPDATE;
-
-        #endregion ///////////////////////////////////////////////////////////////
-
-        #region Constructor
-
-        /// <summary>
-        /// Constructor.
-        /// </summary>
-        public CompoundImportPreferences()
-        {
-        }
-
-        #endregion ///////////////////////////////////////////////////////////////
-
-        #region Properties
-
-        /// <summary>
-        /// What action to take when the item being imported doesn't exist in the target compound database
-        /// </summary>
-        public IMPORT_MODE_NEW_ITEM NewItemImportMode
-        {
-            get { return newItemimportMode; }
-            set { newItemimportMode = value; }
-        }
-
-        /// <summary>
-        /// What action to take when the item being imported does exist in the target compound database
-        /// </summary>
-        public IMPORT_MODE_EXISTING_ITEM ExistingItemImportMode
-        {
-            get { return existingItemimportMode; }
-            set { existingItemimportMode = value; }
-        }
-
-        #endregion ///////////////////////////////////////////////////////////////
-
-        #region Public Methods
-
-        /// <summary>
-        /// Read the configuration settings from the registry; a value not stored yet keeps its
-        /// current setting.
-        /// </summary>
-        public override void ReadFromRegistry()
-        {
-            using (RegistryKey key = GetRegKey())
-            {
-                newItemimportMode = (IMPORT_MODE_NEW_ITEM)(int)key.GetValue("NewItemImportMode", (int)newItemimportMode);
-                existingItemimportMode = (IMPORT_MODE_EXISTING_ITEM)(int)key.GetValue("ExistingItemImportMode", (int)existingItemimportMode);
-            }
-        }
-
-        /// <summary>
-        /// Write the current configuration settings to the registry.
-        /// </summary>
-        public override void WriteToRegistry()
-        {
-            using (RegistryKey key = GetRegKey())
-            {
-                key.SetValue("NewItemImportMode", (int)newItemimportMode);
-                key.SetValue("ExistingItemImportMode", (int)existingItemimportMode);
-            }
-        }
-
-        #endregion ///////////////////////////////////////////////////////////////
     }
 }

@@ -77,8 +77,11 @@ namespace ImporterClassLibrary.Preferences
         /// </summary>
         public override void ReadFromRegistry()
         {
-            // Only fetches the key; neither mode is read here, so both keep their current values.
-            GetRegKey();
+            using (RegistryKey key = GetRegKey())
+            {
+                newItemimportMode = (IMPORT_MODE_NEW_ITEM)(int)key.GetValue("NewItemImportMode", (int)newItemimportMode);
+                existingItemimportMode = (IMPORT_MODE_EXISTING_ITEM)(int)key.GetValue("ExistingItemImportMode", (int)existingItemimportMode);
+            }
         }
 
 
@@ -87,8 +90,11 @@ namespace ImporterClassLibrary.Preferences
         /// </summary>
         public override void WriteToRegistry()
         {
-            // Only fetches the key; neither mode is stored here.
-            GetRegKey();
+            using (RegistryKey key = GetRegKey())
+            {
+                key.SetValue("NewItemImportMode", (int)newItemimportMode);
+                key.SetValue("ExistingItemImportMode", (int)existingItemimportMode);
+            }
         }
 
         #endregion ///////////////////////////////////////////////////////////////
