@@ -47,6 +47,11 @@ namespace ImporterClassLibrary
                 // before each call.
                 currentSheetName = sheetNames[i];
                 datasets[i] = base.ImportFile(fileName);
+                if (datasets[i] != null)
+                {
+                    // Kept with the data so that messages about it name its own sheet.
+                    datasets[i].DataSetName = currentSheetName;
+                }
             }
             return datasets;
         }
@@ -69,6 +74,7 @@ namespace ImporterClassLibrary
         {
             if (dataSet != null && dataSet.Tables.Count > 0)
             {
+                currentSheetName = dataSet.DataSetName;
                 // Later steps look the table up by the given name, not by the sheet name.
                 dataSet.Tables[0].TableName = tableName;//change the table name from the sheet name to the one provided
                 return true;

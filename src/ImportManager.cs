@@ -1701,7 +1701,7 @@ namespace ImporterClassLibrary
                             //we need to make sure the we delete the corresponding ionData
                             //if it exists
 
-                            if (acquisitionDetailIDs[i] <= 0) //Make sure no ID was found for it
+                            if (acquisitionDetailIDs[i] > 0) //Make sure an ID was found for it
                             {
                                 acquisitionDetailsActions.Add(CreateAcquisitionDetailsAction(ionDetailsRow, acquisitionDetailIDs[i], null, ActionType.DELETE));
                             }
