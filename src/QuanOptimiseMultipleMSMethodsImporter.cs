@@ -66,6 +66,14 @@ namespace ImporterClassLibrary
         }
 
         /// <summary>
+        /// Checks one file as well as several: the check also names the unnamed channels.
+        /// </summary>
+        public override bool IsDataValid()
+        {
+            return msImporters.Count > 0 && AreMSMethodFilesOK();
+        }
+
+        /// <summary>
         /// With StopOnError set, returns at the first bad file; otherwise checks every file so that
         /// all errors are reported.
         /// </summary>
