@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Text.RegularExpressions;
+using System.Windows.Media;
 using CompoundDatabaseClassLibrary;
 using CompoundDatabaseClassLibrary.Actions;
 using ConeVoltageConversionClassLibrary;
@@ -17,7 +18,7 @@ namespace ImportExample
     /// <summary>
     /// The application's part of an import: opens (or creates) the target database, describes the
     /// instrument, makes one importer through ImportClassFactory, runs it through ImportManager,
-    /// prints the report and the summary and writes the HTML report beside the target database.
+    /// prints the importer's summary view and writes it as the HTML report beside the target database.
     /// </summary>
     public static class Program
     {
@@ -156,7 +157,8 @@ options:
                             Path.GetFullPath(rest[0]), new Regex(rest[1]), instrument);
                         break;
                     case "database":
-                        sourceDB = new CompoundDatabase(Path.GetFullPath(rest[0]));
+                        // A missing source is handed on as none, so that the importer reports it.
+                        sourceDB = File.Exists(rest[0]) ? new CompoundDatabase(Path.GetFullPath(rest[0])) : null;
                         importer = ImportClassFactory.CreateDatabaseImporter(targetDB, transMode, sourceDB);
                         break;
                     default:
@@ -171,7 +173,7 @@ options:
                         ? manager.StartImport((ISingleImportable)importer)
                         : manager.StartImport((IMultipleImportable)importer);
                     Console.Error.WriteLine();
-                    Report(importer.Report, manager.Summary(), targetFileName);
+                    Report(importer.Report, targetFileName);
                 }
                 if (sourceDB != null)
                 {
@@ -243,21 +245,42 @@ options:
         }
 
         /// <summary>
-        /// Prints the status report and the summary, and writes the same report as HTML beside the target.
+        /// Prints the importer's summary view (with the tally summary that ImportManager adds on success) and
+        /// the counts, and writes the same view as HTML beside the target.
         /// </summary>
-        private static void Report(SummaryViewReporter report, string summary, string targetFileName)
+        private static void Report(SummaryViewReporter report, string targetFileName)
         {
-            Console.WriteLine(report.StatusReport.ToString());
-            Console.WriteLine("Warnings: {0}, errors: {1}", report.NumberOfWarnings, report.NumberOfErrors);
-            Console.WriteLine(summary);
             string htmlFileName = HTMLReporter.CreateUniqueLogFileName(targetFileName);
             HTMLReporter html = new HTMLReporter(htmlFileName, true);
-            foreach (string line in report.StatusReport.ToString().Split('\n'))
+            int section = 0;
+            foreach (SummaryBuilder.SummaryItem item in report.SummaryBuilder.Items)
             {
-                html.Output(Reporter.MODE.GENERAL, line.TrimEnd('\r'));
+                Reporter.MODE mode = GetMode(item);
+                if (item.IsExpandable)
+                {
+                    Console.WriteLine(item.Header);
+                    html.Output(html.HTMLFormatDivisionSection(++section, item.Header,
+                        html.HTMLFormat(mode, item.Content.Replace("\n", HTMLReporter.NEWLINE_TAG))));
+                }
+                else
+                {
+                    html.Output(mode, item.Content);
+                }
+                Console.WriteLine(item.Content);
             }
+            Console.WriteLine("Warnings: {0}, errors: {1}", report.NumberOfWarnings, report.NumberOfErrors);
             html.Dispose();
             Console.WriteLine("HTML report: " + htmlFileName);
+        }
+
+        /// <summary>
+        /// SummaryViewReporter colours an item black for general, blue for warning and green for error.
+        /// </summary>
+        private static Reporter.MODE GetMode(SummaryBuilder.SummaryItem item)
+        {
+            Color colour = item.Regions.Count > 0 ? item.Regions[0].Colour : Colors.Black;
+            return colour.Equals(Colors.Green) ? Reporter.MODE.ERROR
+                : colour.Equals(Colors.Blue) ? Reporter.MODE.WARNING : Reporter.MODE.GENERAL;
         }
     }
 }

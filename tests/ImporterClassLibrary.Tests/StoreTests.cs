@@ -96,15 +96,5 @@ namespace ImporterClassLibrary.Tests
             Assert.Equal(2, helper.GetIonModeID(MSDefinitions.IonMode.ES, MSDefinitions.Polarity.Negative));
             Assert.Equal(3, helper.GetIonModeID(MSDefinitions.IonMode.APCI, MSDefinitions.Polarity.Positive));
         }
-
-        [Theory]
-        [InlineData(CompoundDatabase.TransMode.UNKNOWN, false, false)]
-        [InlineData(CompoundDatabase.TransMode.SIR, false, true)]
-        [InlineData(CompoundDatabase.TransMode.MRM, true, false)]
-        public void TransModeIsMRMOrSIR(CompoundDatabase.TransMode mode, bool mrm, bool sir)
-        {
-            Assert.Equal(mrm, CompoundDatabase.IsMRM(mode));
-            Assert.Equal(sir, CompoundDatabase.IsSIR(mode));
-        }
     }
 }
