@@ -934,9 +934,6 @@ namespace ImporterClassLibrary
             }
 
             cd = this.actionDataManager.ActionsDataFactory.CreateCompoundActionData();
-            // The compound is added to the map before CAS validation. A row with a bad CAS still
-            // reserves the name in the map, with only Name and Formula set.
-            this.DataMapHelp.AddToCompoundMap(compoundNameP, cd);
             cd[FIELD_NAME] = compoundNameP;
             
             this.SetData(cd, FIELD_FORMULA, row, FIELD_FORMULA);
@@ -945,6 +942,9 @@ namespace ImporterClassLibrary
             {
                 return null;
             }
+            // Mapped only once its CAS is valid, so later rows of a rejected compound are checked
+            // again and not imported into it.
+            this.DataMapHelp.AddToCompoundMap(compoundNameP, cd);
             this.SetData(cd, FIELD_CAS, row, FIELD_CAS);
 
             this.SetData(cd, FIELD_INFO, row, FIELD_INFO);

@@ -147,14 +147,13 @@ namespace ImporterClassLibrary
                 }
                 else
                 {
-                    // The path is shared by all keys of the detail it started from and is never
-                    // trimmed. A detail reached first through RRTRefID is still on the path when
-                    // CalRefID or an IS key is followed, so two branches meeting at the same
-                    // detail are treated as a cycle and that reference is cleared.
+                    // The path holds only the details on the way to this one: the reference is
+                    // taken off again once its branch is walked, so two branches meeting at the
+                    // same detail are not a cycle.
                     qddList.Add(refQdd);
-                    // Only the first reference followed from each step decides the result; the
-                    // recursion does not come back to this key.
-                    return QuantitationDetailsHasCyclicDependencies(refQdd, qddList);
+                    bool found = QuantitationDetailsHasCyclicDependencies(refQdd, qddList);
+                    qddList.RemoveAt(qddList.Count - 1);
+                    return found;
                 }
             }
 
@@ -196,7 +195,8 @@ namespace ImporterClassLibrary
                 IonDetailsData idd = data as IonDetailsData;
                 if (idd.FindData("IonModeID") != null)
                 {
-                    int ionModeID = Convert.ToInt32(idd.FindData("IonModeID"));
+                    // The indexer gives the ID of an ion mode that is held as a reference.
+                    int ionModeID = Convert.ToInt32(idd["IonModeID"]);
                     ionModeStr = ionModeHelper.GetIonMode(ionModeID);
                 }
 

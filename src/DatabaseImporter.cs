@@ -9,8 +9,8 @@ namespace ImporterClassLibrary
     public class DatabaseImporter : ISingleImportable
     {
         /// <summary>
-        /// Number of target-ion slots per record. The loops over acquisition, quan-ion and IS
-        /// fields all use this bound.
+        /// Number of target-ion slots per record. The loops over acquisition and quan-ion fields
+        /// use this bound; the IS loop runs one further, over the six IS fields.
         /// </summary>
         private static int MAX_MASSES = QuantifyClassLibrary.CQuanMethod.CQuanCompound.MAX_TARGET_IONS;
 
@@ -74,16 +74,6 @@ namespace ImporterClassLibrary
 
             reporter = new SummaryViewReporter();
         }// end constructor
-
-        /// <summary>
-        /// The finalizer calls Dispose, which clears the maps and disposes actionDataManager.
-        /// Calling Dispose explicitly first means this work is repeated when the object is
-        /// finalized.
-        /// </summary>
-        ~DatabaseImporter()
-        {
-            Dispose();
-        }// end destructor
 
         /// <summary>
         /// Clears all ID maps and disposes the action manager. After this, ActionDataMgr returns a
@@ -800,7 +790,7 @@ namespace ImporterClassLibrary
 
                 quanIonData["Main"] = dataRow.Main;
                 quanIonData["Ratio"] = dataRow.Ratio;
-                quanIonData["UseInResponse"] = dataRow.Main;
+                quanIonData["UseInResponse"] = dataRow.UseInResponse;
                 // This keeps the raw source AcquisitionDetails ID as an int.
                 // CreateDataActionsQuantitationDetailsTable later swaps it for a record and
                 // depends on it being an int at that point.
@@ -957,9 +947,9 @@ namespace ImporterClassLibrary
             {
                 if (SwapIdForReference(qdd, "RRTRefID") == false) return false;
                 if (SwapIdForReference(qdd, "CalRefID") == false) return false;
-                // The IS keys are built as "IS1ID", "IS2ID" and so on up to MAX_MASSES. With
-                // MAX_MASSES at 5, this visits IS1ID to IS5ID.
-                for (int i = 0; i < MAX_MASSES; ++i)
+                // The IS keys are built as "IS1ID", "IS2ID" and so on. The bound is inclusive, so
+                // with MAX_MASSES at 5 this visits all six, IS1ID to IS6ID.
+                for (int i = 0; i <= MAX_MASSES; ++i)
                 {
                     string key = "IS" + (1 + i) + "ID";
                     if (SwapIdForReference(qdd, key) == false) return false;
@@ -1028,8 +1018,8 @@ namespace ImporterClassLibrary
 
         /// <summary>
         /// Checks first that both databases exist, because IsDataValid dereferences both of them.
-        /// The return value comes from creating the action data, and ShowData runs whatever that
-        /// outcome is.
+        /// A failed version check ends the import; otherwise the return value comes from creating
+        /// the action data, and ShowData runs whatever that outcome is.
         /// </summary>
         public virtual bool StartImport()
         {
@@ -1042,10 +1032,9 @@ namespace ImporterClassLibrary
             if (Import() == false)
             {
                 Report.Output(Reporter.MODE.ERROR, "Error : Unable to import from Source Database" + Report.Format(sourceDB.FileName));
+                return false;
             }
 
-            // Runs even after the version check has reported an error. The only effect of that
-            // check here is the report line.
             bool create = CreateActionData();
             ShowData();
 

@@ -68,14 +68,14 @@ namespace ImporterClassLibrary
 							if ( textLine != null &&
 								 textLine.Length > 0 )
 							{
-								// Comma is tested before tab, so any line that contains a comma
-								// chooses comma, even in a file split by tabs.
-								if ( EvaluateDelimiterCharacter(textLine, "," ) ) 
+								// Tab is tested before comma, so a comma inside a field of a file
+								// split by tabs does not choose comma.
+								if ( EvaluateDelimiterCharacter(textLine, "\t" ) )
 								{
 									return true;
 								}
 
-								if ( EvaluateDelimiterCharacter(textLine, "\t" ) )
+								if ( EvaluateDelimiterCharacter(textLine, "," ) ) 
 								{
 									return true;
 								}
@@ -219,7 +219,8 @@ namespace ImporterClassLibrary
 				// the driver ignores it.
 				sw.WriteLine("[" + Path.GetFileName(fileName) + "]");
 				sw.WriteLine("ColNameHeader=True");
-				sw.WriteLine("Format=Delimited(" + delimChar + ")");
+				// The driver takes a tab only as TabDelimited.
+				sw.WriteLine(delimChar == "\t" ? "Format=TabDelimited" : "Format=Delimited(" + delimChar + ")");
 				sw.WriteLine("DecimalSymbol=.");
 
 				int colIndex = 1;

@@ -42,7 +42,7 @@ namespace ImporterClassLibrary
         {
             string reportName = Path.GetFileNameWithoutExtension(importFileName);
 
-            return Path.GetDirectoryName(importFileName) + "\\" + reportName + LOG_FILE_NAME;
+            return Path.Combine(Path.GetDirectoryName(importFileName), reportName + LOG_FILE_NAME);
         }
 
         public HTMLReporter(string logFileName, bool loggingToFile, bool exportHeaderAndFooter)
@@ -218,15 +218,17 @@ namespace ImporterClassLibrary
         {
             StringBuilder sb = new StringBuilder(text);
 
-            sb.Replace("\r\n", NEWLINE_TAG);
-            sb.Replace("  ", " &nbsp;");
-
+            // Escaped first, so that the tags and entities added below stay as they are.
             if (!allow)
             {
+                sb.Replace("&", "&amp;");
                 sb.Replace("<", "&lt;");
                 sb.Replace(">", "&gt;");
                 sb.Replace("\"", "&quot;");
             }
+
+            sb.Replace("\r\n", NEWLINE_TAG);
+            sb.Replace("  ", " &nbsp;");
 
             return sb.ToString();
         }

@@ -192,9 +192,9 @@ namespace ImporterClassLibrary
 
                     for (int i = 0; i < importer.ActionDataMgrs.Count; i++)
                     {
-                        if (stepper.ShouldMoveToNextStep(i))
+                        if (stepper.ShouldMoveToNextStep(i) && Reporter.ProgressUpdater != null)
                         {
-                            UpdateProgress(stepper.MoveToNextStep());
+                            Reporter.ProgressUpdater(stepper.MoveToNextStep());
                         }
 
                         ActionDataManager adm = importer.ActionDataMgrs[i];
@@ -211,8 +211,9 @@ namespace ImporterClassLibrary
             catch (Exception e)
             {
                 Logger.LOGGER.HandleException(e);
-                // The finally block still runs, so the log file is closed with success still true.
-                // The summary is therefore written even though this method returns false.
+                // The finally block still runs; with success false it closes the log file without
+                // the summary.
+                success = false;
                 return false;
             }
             finally
@@ -254,6 +255,7 @@ namespace ImporterClassLibrary
             catch (Exception e)
             {
                 Logger.LOGGER.HandleException(e);
+                success = false;
                 return false;
             }
             finally
@@ -402,11 +404,14 @@ namespace ImporterClassLibrary
                 if (success)
                 {
                     // Orphan removal and cyclic-reference resolution run only after a successful
-                    // main write, because both depend on IDs assigned by it. The PostProcess
-                    // result is not folded into success.
+                    // main write, because both depend on IDs assigned by it. Either failing fails
+                    // the import.
                     success = RemoveOrphanedItems();
 
-                    PostProcess();
+                    if (!PostProcess())
+                    {
+                        success = false;
+                    }
                 }
                 UpdateProgress(100.0f);
                 return success;
@@ -1185,7 +1190,7 @@ namespace ImporterClassLibrary
             }
 
             // An empty map means no compound in the target has links, so there is nothing to
-            // delete. A compound missing from a non-empty map makes the indexer throw.
+            // delete. Nor is there for a compound missing from a non-empty map.
             if (importTargetDatabaseMap.CompoundIDToCompoundsInGroupsIDs.Count == 0)
             {
                 return null; //No Compounds in the database contain Groups
@@ -1193,7 +1198,11 @@ namespace ImporterClassLibrary
 
             List<CompoundsInGroupsAction> cigActions = new List<CompoundsInGroupsAction>();
 
-            List<int> compoundInGroupIDs = importTargetDatabaseMap.CompoundIDToCompoundsInGroupsIDs[compoundID];
+            List<int> compoundInGroupIDs;
+            if (!importTargetDatabaseMap.CompoundIDToCompoundsInGroupsIDs.TryGetValue(compoundID, out compoundInGroupIDs))
+            {
+                return null; //This compound has no groups
+            }
             foreach (int compoundInGrpID in compoundInGroupIDs)
             {
                 CompoundsInGroupDataRow cigdRow = importTargetDatabaseMap.DSHolder.CompoundsInGroupsDS.Dic[compoundInGrpID] as CompoundsInGroupDataRow;
@@ -1586,8 +1595,11 @@ namespace ImporterClassLibrary
                     //Create QuantitationDetail Inserts
 
                     QuantitationDetailsData qdd = FindQuantitationDetailsData(idd);
-                    // qdd can be null here. The insert then receives null.
-                    CreateQuantitationDetailsInsertAction(qdd);
+                    // An ion detail without quantitation details of its own gets no insert.
+                    if (qdd != null)
+                    {
+                        CreateQuantitationDetailsInsertAction(qdd);
+                    }
                 }
             }
 
@@ -1815,7 +1827,7 @@ namespace ImporterClassLibrary
         /// Replaces the imported traces and quan-ion details of idd with copies built from the
         /// stored traces of ionDetailsRow. The old objects are also removed from the action-data
         /// lists so that they are not inserted later. The new quan-ion details all use a ratio of 0
-        /// and are all marked Main; only the first non-null trace gets UseInResponse set to true.
+        /// and are all used in the response; only the first non-null trace is marked Main.
         /// </summary>
         private void ReConstructIonDetailsAndQuanIonDetails(IonDetailsData idd, IonDetailsDataRow ionDetailsRow, CompoundData cd, List<AcquisitionDetailsDataMap> acquisitionDetailIDToAcquisitionDetailsDataMap)
         {
@@ -1876,11 +1888,10 @@ namespace ImporterClassLibrary
                 {
                     if (add != null)
                     {
-                        // The arguments are passed by position as (isMainIon: true, ratio: 0,
-                        // useInResponse: isMain). As a result every rebuilt quan-ion detail gets
-                        // Main set to true, and UseInResponse is true only for the first one.
+                        // Only the first rebuilt quan-ion detail is Main; all are used in the
+                        // response.
                         bool isMain = (i == 1) ? true : false;
-                        QuanIonDetailsData qid = CreateQuanIonDetailsData(true, 0.0f, isMain, add);
+                        QuanIonDetailsData qid = CreateQuanIonDetailsData(isMain, 0.0f, true, add);
                         qid["AcquisitionDetailsID"] = add;
                         string quanIonKeyTemp = GetQuanIonDetailsKey(i++);
                         qdd[quanIonKeyTemp] = qid;

@@ -138,9 +138,8 @@ namespace ImporterClassLibrary
             {
                 MapCompoundTypeTable();
             }
-            // This checks the compound type data count, not the quantitation data count, before
-            // loading quan ion details.
-            if (actionDataMgr.QuantitationTablesActionData.CompoundTypeData.DataList.Count > 0)
+            // Quan ion details are matched for the quantitation details of the import.
+            if (actionDataMgr.QuantitationTablesActionData.QuantitationDetailsData.DataList.Count > 0)
             {
                 datasetHolder.QuanIonDetailsDS = new QuanIonDetailsDataset();
                 datasetHolder.QuanIonDetailsDS.FillFromDB(targetDB);//pretty small, so keep all in memory

@@ -341,6 +341,8 @@ namespace ImporterClassLibrary
 					idd[key] = add;
 					return true;
 				}
+				// A record holds a SIR trace only, which an MRM target cannot take.
+				Report.Records.Add(compoundName, new RecordItem(Reporter.MODE.ERROR, ResourceMgr.GetString("ErrorMRMModeImport")));
 			}
 			return false;
 		}
@@ -393,10 +395,10 @@ namespace ImporterClassLibrary
 
 			compoundName = libraryRec.Name;
 			compoundNameP = StringUtils.Prepare(compoundName);
-			if (onlyAllowUniqueCompoundNames)
+			if (onlyAllowUniqueCompoundNames && DataMapHelp.FindCompoundData(compoundNameP) != null)
 			{
-				// With unique names on, the prepared name always gets a suffix, even when no
-				// duplicate exists. For example, "Foo" becomes "Foo Duplicate001".
+				// With unique names on, a name already imported gets a suffix. For example, a
+				// second "Foo" becomes "Foo Duplicate001".
 				compoundNameP = EnsureCompoundNameIsUnique(compoundName, " Duplicate");
 			}
 
@@ -482,7 +484,7 @@ namespace ImporterClassLibrary
 			/*Checks if the Compound Name is used for different compound */
 
 			String cf = libraryRec.Formula;
-			double cm = libraryRec.Mass;
+			double cm = libraryRec.CompoundMass;
 
 			if (isNew)
 			{
@@ -531,8 +533,7 @@ namespace ImporterClassLibrary
 			String comments = libraryRec.Comments;
 			String synonyms = libraryRec.Synonyms;
 
-			// Mass is taken from CompoundMass here, while UpdateCompound compares against Mass. A
-			// repeat record can therefore blank a freshly set mass.
+			// Mass is taken from CompoundMass, as UpdateCompound compares it.
 			cd["Mass"] = libraryRec.CompoundMass;
 			// This overwrites the value set under "info" just above, in case the keys differ by
 			// case.

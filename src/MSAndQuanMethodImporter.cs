@@ -63,10 +63,14 @@ namespace ImporterClassLibrary
         }
 
         /// <summary>
-        /// The finalizer releases the base resources and the quan method; it runs only when the
-        /// garbage collector collects this object.
+        /// The finalizer and Dispose release the base resources and the quan method.
         /// </summary>
         ~MSAndQuanMethodImporter()
+        {
+            Dispose();
+        }
+
+        public override void Dispose()
         {
             base.Dispose();
 
@@ -375,7 +379,8 @@ namespace ImporterClassLibrary
 
                 // Add the QuantitationDetailID data.
                 quantitationDetailsIDMap.Add(index, quantitationDetailsActionData);
-                quanCompoundToQuantitationDetailsMap.Add(prepQuanCompoundName, quantitationDetailsActionData);
+                // A compound listed twice reuses its quantitation details, so its entry is set again.
+                quanCompoundToQuantitationDetailsMap[prepQuanCompoundName] = quantitationDetailsActionData;
             }
 
             // Link up the quantitation details table references.

@@ -86,7 +86,6 @@ namespace ImporterClassLibrary
 		{
 			this.msMethodFileName = msMethodFileName;
 			this.sourceInstrument = sourceInstrument;
-			reporter = new SummaryViewReporter();
 		}
 
 		public MSMethodImporter(CompoundDatabase targetDB, CompoundDatabase.TransMode transMode, 
@@ -99,9 +98,8 @@ namespace ImporterClassLibrary
 		}
 
 		/// <summary>
-		/// When MSMethod construction fails, the error is only logged and msMethod stays null.
-		/// reporter is still null at this point, because it is only created by the public
-		/// constructor after this one runs.
+		/// When MSMethod construction fails, the error is reported and logged and msMethod stays
+		/// null. The reporter is created first, so that it can take the error.
 		/// </summary>
 		private MSMethodImporter(CompoundDatabase targetDB, CompoundDatabase.TransMode transMode, 
 									IonModeDataset ionModeDS, MSInstrument sourceInstrument, 
@@ -109,6 +107,7 @@ namespace ImporterClassLibrary
 		{
 			this.targetDB = targetDB;
 			this.transMode = transMode;
+			reporter = new SummaryViewReporter();
 
 			actionDataManager = new ActionDataManager(targetDB);
 			ionModeHelper = new IonModeHelper(ionModeDS);
@@ -302,7 +301,11 @@ namespace ImporterClassLibrary
 							Report.Format(names)
 						);
 
-					if (importPrefsGeneral.StopOnError) return false;
+					if (importPrefsGeneral.StopOnError)
+					{
+						Report.Records.SendToReport();
+						return false;
+					}
 					success = false;
 				}
 			}
@@ -377,7 +380,7 @@ namespace ImporterClassLibrary
 						Report.Format(funcNumber.ToString()),
 						Report.Format((float)(channel+1)), 
 						ResourceMgr.GetString("ImportModeMSMethodFile"));
-				ReportWhereData(acqFunc, funcNumber, channel);
+				Report.Output(Reporter.MODE.GENERAL, ReportWhereData(acqFunc, funcNumber, channel));
 				return false;
 			}
 
@@ -397,11 +400,11 @@ namespace ImporterClassLibrary
 			}
 
 			// Add compoundData to IonDetailsData.
+			// A channel whose ion mode is not valid is skipped: it has no ion mode to store. The
+			// caller goes on to the next channel unless StopOnError is set.
 			if (!IsIonModeValid(compoundNameP, compoundName, acqFunc, channel)) 
 			{
-				if (importPrefsGeneral.StopOnError)
-					return false;
-				success = false;
+				return false;
 			}
 
 			int ionModeID = ionModeHelper.GetIonModeID(acqFunc.FunctionIonMode, acqFunc.FunctionPolarity);

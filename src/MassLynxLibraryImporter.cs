@@ -43,8 +43,7 @@ namespace ImporterClassLibrary
 
 			try
 			{
-				// If the library fails to open, this still returns true with recordList left null.
-				// CreateData then throws on recordList.Count.
+				// A library that fails to open returns false, so the import is reported as failed.
 				if (mll.OpenLibrary(importFileName, 0) == true)
 				{
 					// Get total no. of records in library.
@@ -83,14 +82,17 @@ namespace ImporterClassLibrary
 						percentdone += increment;
 
 						List<ILibraryRecord> recordBlock = mll.GetRecordsBlockByBlock(i, 500);
-						// A null block ends reading early, and the records loaded so far are kept
-						// and the read still returns true.
+						// A missing block fails the read rather than import only part of the library.
 						if (recordBlock == null)
-							break;
+							return false;
 						recordList.AddRange(recordBlock);
 						QPDebug.WriteLine("{0} Library Load - Time Taken:{1} mS {2}% complete [{3}/{4}]", GetLibraryName(), timer.GetElapsedTimeMS(), percentdone, i, totalRecords);
 					}
 
+				}
+				else
+				{
+					return false;
 				}
 			}
 			catch (Exception e)

@@ -70,8 +70,7 @@ namespace ImporterClassLibrary
        
 
         /// <summary>
-        /// Runs Dispose on finalization too, so importers are disposed again if Dispose was already
-        /// called.
+        /// Runs Dispose on finalization too, unless Dispose was already called.
         /// </summary>
         ~MultipleMSMethodsImporter()
         {
@@ -93,6 +92,7 @@ namespace ImporterClassLibrary
             {
                 importer.Dispose();
             }
+            System.GC.SuppressFinalize(this);
         }
 
         /// <summary>
@@ -393,10 +393,14 @@ namespace ImporterClassLibrary
 
         public string GetFormattedFileNames()
         {
-            // Names are joined with no separator.
+            // One name a line.
             StringBuilder sb = new StringBuilder();
             foreach (MSMethodImporter importer in msImporters)
             {
+                if (sb.Length > 0)
+                {
+                    sb.AppendLine();
+                }
                 sb.Append(importer.MSMethodFileName);
             }
             return sb.ToString();

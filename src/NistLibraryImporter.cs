@@ -37,8 +37,7 @@ namespace ImporterClassLibrary
 
 			try
 			{
-				// A failed open returns true with recordList still null. CreateData then throws on
-				// recordList.Count.
+				// A library that fails to open returns false, so the import is reported as failed.
 				if (nll.OpenLibrary(importFileName, 0) == true)
 				{
 					// Get total no. of records in library.
@@ -81,15 +80,18 @@ namespace ImporterClassLibrary
 						percentdone += increment;
 
 						List<ILibraryRecord> recordBlock = nll.GetRecordsBlockByBlock(i, 500);
-						// A null block stops reading early, but the records already added are
-						// kept.
+						// A missing block fails the read rather than import only part of the library.
 						if (recordBlock == null)
-							break;
+							return false;
 
 						recordList.AddRange(recordBlock);
 
 						QPDebug.WriteLine("{0} Library Load - Time Taken:{1} mS {2}% complete [{3}/{4}]", GetLibraryName(), timer.GetElapsedTimeMS(), percentdone, i, totalRecords);
 					}
+				}
+				else
+				{
+					return false;
 				}
 			}
 			catch (Exception e)

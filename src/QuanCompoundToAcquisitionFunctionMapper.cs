@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Text.RegularExpressions;
 using CompoundDatabaseClassLibrary;
 using UtilityClassLibrary;
@@ -544,10 +545,11 @@ namespace ImporterClassLibrary
 				}
 			}
 
-			// float.Parse uses the current culture and throws on text that is not a number, so
-			// such text raises an exception instead of returning false.
-			massPair.ParentMass = float.Parse(masses[0]);
-			massPair.ProductMass = float.Parse(masses[1]);
+			// Masses are written with a decimal point whatever the machine's culture. float.Parse
+			// throws on text that is not a number, so such text raises an exception instead of
+			// returning false.
+			massPair.ParentMass = float.Parse(masses[0], CultureInfo.InvariantCulture);
+			massPair.ProductMass = float.Parse(masses[1], CultureInfo.InvariantCulture);
 			return true;
 		}
 
@@ -576,8 +578,8 @@ namespace ImporterClassLibrary
 				return false;
 			}
 
-			// Uses the current culture and throws on text that is not a number.
-			massPair.ParentMass = float.Parse(targetTrace);
+			// Reads a decimal point whatever the culture, and throws on text that is not a number.
+			massPair.ParentMass = float.Parse(targetTrace, CultureInfo.InvariantCulture);
 			massPair.ProductMass = -1;
 			return true;
 		}

@@ -151,17 +151,17 @@ namespace ImporterClassLibrary
         private bool IsFileNameValid(string fileName)
         {
             string name = Path.GetFileNameWithoutExtension(fileName);
-            // Case-sensitive, unlike the regex filters.
-            return name.StartsWith(filePrefix);
+            // Ignores case, as the regex filters do.
+            return name.StartsWith(filePrefix, StringComparison.OrdinalIgnoreCase);
         }
 
         private string ExtractCompoundName(string fileName)
         {
             string name = Path.GetFileNameWithoutExtension(fileName);
-            if (!name.StartsWith(filePrefix))
+            if (!name.StartsWith(filePrefix, StringComparison.OrdinalIgnoreCase))
                 return null;
-            // Replace removes every copy of the prefix, not only the leading one.
-            return name.Replace(filePrefix, "");
+            // Only the leading prefix is removed.
+            return name.Substring(filePrefix.Length);
         }
 
         /// <summary>

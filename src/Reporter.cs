@@ -227,9 +227,8 @@ namespace ImporterClassLibrary
         public static string CreateUniqueLogFileName(string importFileName)
         {
             string fnWithoutExtension = Path.GetFileNameWithoutExtension(importFileName);
-            // "C:\d\list.csv" becomes "C:\d\list_Report.log.log". The separator is hard-coded to a
-            // backslash.
-            return Path.GetDirectoryName(importFileName) + @"\" + fnWithoutExtension + LOG_FILE_NAME + ".log";
+            // "C:\d\list.csv" becomes "C:\d\list_Report.log"; a bare "list.csv" gives "list_Report.log".
+            return Path.Combine(Path.GetDirectoryName(importFileName), fnWithoutExtension + LOG_FILE_NAME);
         }
 
         /// <summary>

@@ -149,6 +149,7 @@ namespace CompoundDatabaseClassLibrary
         public int QuanIonDetailsID => I("QuanIonDetailsID");
         public bool Main => B("Main");
         public float Ratio => F("Ratio");
+        public bool UseInResponse => B("UseInResponse");
         public int AcquisitionDetailsID => I("AcquisitionDetailsID");
     }
 

@@ -53,13 +53,14 @@ namespace MassLynxClassLibrary
         private string Text(string key)
         {
             string value;
-            return fields.TryGetValue(key, out value) ? value : null;
+            // A key the record lacks reads as empty text, as a field left blank does.
+            return fields.TryGetValue(key, out value) ? value : "";
         }
 
         private double Number(string key)
         {
             string value = Text(key);
-            return value == null ? 0 : double.Parse(value, CultureInfo.InvariantCulture);
+            return value.Length == 0 ? 0 : double.Parse(value, CultureInfo.InvariantCulture);
         }
 
         public override string ToString()

@@ -101,6 +101,22 @@ namespace ImporterClassLibrary.Tests
         }
 
         [Fact]
+        public void TwoReferencesToOneDetailAreNoCycle()
+        {
+            var factory = data.ActionsDataFactory;
+            QuantitationDetailsData analyte = factory.CreateQuantitationDetailsActionData();
+            QuantitationDetailsData standard = factory.CreateQuantitationDetailsActionData();
+            analyte["RRTRefID"] = standard;
+            analyte["IS1ID"] = standard;
+            var helper = new CyclicDependencyHelper(data, new IonModeHelper(IonModes));
+
+            Assert.False(helper.CheckQuantitationTableReferencesForCyclicDependencies());
+
+            Assert.Same(standard, analyte["IS1ID"]);
+            Assert.Empty(helper.QddDataMap);
+        }
+
+        [Fact]
         public void UpdateWritesOnlyGivenColumnsAndDeleteRemovesTheRow()
         {
             Sql("INSERT INTO Compound VALUES (1, 'Caffeine', 'C8H10N4O2', '194.19', '58-08-2', 'kept', NULL);" +

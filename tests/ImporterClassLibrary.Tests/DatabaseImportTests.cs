@@ -66,6 +66,7 @@ namespace ImporterClassLibrary.Tests
             const string standard = "SELECT c.Name FROM QuantitationDetails q JOIN QuantitationDetails s ON s.QuantitationDetailsID = q.IS1ID " +
                 "JOIN IonDetails i ON i.IonDetailsID = s.IonDetailsID JOIN Compound c ON c.CompoundID = i.CompoundID";
             Assert.Equal("Caffeine-d9", Scalar(standard));
+            Assert.Equal(1L, Count("QuanIonDetails WHERE Main = 0 AND UseInResponse = 1"));
             Assert.Equal(2L, Count("IonDetails i JOIN IonMode m ON m.IonModeID = i.IonModeID WHERE m.Name = 'ES+'"));
             Assert.Equal("C18", Scalar("SELECT c.Name FROM Analyses a JOIN Methods m ON m.MethodID = a.MethodID JOIN Columns c ON c.ColumnsID = m.ColumnID"));
         }
@@ -86,16 +87,61 @@ namespace ImporterClassLibrary.Tests
         }
 
         [Fact]
+        public void InternalStandardsReferToTheCopiedDetailsWhateverTheirIDs()
+        {
+            Scalar("INSERT INTO QuantitationDetails (RT) VALUES (1.0)");
+            var importer = Importer();
+
+            Assert.True(Run(importer, out ImportManager manager), importer.Report.StatusReport.ToString());
+
+            foreach (string column in new[] { "IS1ID", "IS6ID" })
+            {
+                Assert.Equal("Caffeine-d9", Scalar("SELECT c.Name FROM QuantitationDetails q JOIN QuantitationDetails s ON s.QuantitationDetailsID = q." + column +
+                    " JOIN IonDetails i ON i.IonDetailsID = s.IonDetailsID JOIN Compound c ON c.CompoundID = i.CompoundID"));
+            }
+        }
+
+        [Fact]
+        public void InternalStandardsReferringToEachOtherAreCopied()
+        {
+            Scalar(source, "UPDATE QuantitationDetails SET IS1ID = (SELECT q.QuantitationDetailsID FROM QuantitationDetails q WHERE q.IS1ID <> 0) WHERE IS1ID = 0");
+            var importer = Importer();
+
+            Assert.True(Run(importer, out ImportManager manager), importer.Report.StatusReport.ToString());
+
+            Assert.Equal(2L, Count("QuantitationDetails q JOIN QuantitationDetails s ON s.QuantitationDetailsID = q.IS1ID WHERE s.IS1ID = q.QuantitationDetailsID"));
+        }
+
+        [Fact]
+        public void NewIonDetailWithoutQuantitationDetailsAddedToExistingCompound()
+        {
+            Assert.True(Run(Importer(), out ImportManager first));
+            var csv = ImportClassFactory.CreateCompoundAndIonFileImporter(source, Mode, IonModes, CompoundAndIonImporter.IMPORT_MODE.COMPOUNDS_AND_IONDETAILS_MRM,
+                new DelimitedFileImporter(), Write("negative.csv", "name,ionmode,precursor,product,cv,ce\nCaffeine,ES-,193.1,136.1,30,18\n"));
+            using (var manager = new ImportManager(source, Mode, null))
+            {
+                Assert.True(manager.StartImport(csv), csv.Report.StatusReport.ToString());
+            }
+            var importer = Importer();
+
+            Assert.True(Run(importer, out ImportManager second), importer.Report.StatusReport.ToString());
+
+            Assert.Equal(1L, Count("IonDetails i JOIN IonMode m ON m.IonModeID = i.IonModeID WHERE m.Name = 'ES-'"));
+            Assert.Equal(3L, Count("IonDetails"));
+        }
+
+        [Fact]
         public void VersionMismatchReported()
         {
             Scalar(source, "PRAGMA user_version = 2");
             var importer = Importer();
 
-            Run(importer, out ImportManager manager);
+            Assert.False(Run(importer, out ImportManager manager));
 
             Assert.Contains("Error: Unable to continue Database Version Mismatch", importer.Report.StatusReport.ToString());
             Assert.Contains("Error : Unable to import from Source Database[" + source.FileName + "]", importer.Report.StatusReport.ToString());
             Assert.Equal(2, importer.Report.NumberOfErrors);
+            Assert.Equal(0L, Count("Compound"));
         }
     }
 }

@@ -146,6 +146,35 @@ namespace ImporterClassLibrary.Tests
         }
 
         [Fact]
+        public void SecondImportWithRetentionTimeButNoCompoundTypeUpdatesIt()
+        {
+            const string header = "name,ionmode,precursor,product,cv,ce,rt\n";
+            Assert.True(Run(Importer(CompoundAndIonImporter.IMPORT_MODE.COMPOUNDS_AND_IONDETAILS_MRM_RT, new DelimitedFileImporter(),
+                Write("first.csv", header + "Caffeine,ES+,195.1,138.1,30,18,2.35\n")), out _));
+            var importer = Importer(CompoundAndIonImporter.IMPORT_MODE.COMPOUNDS_AND_IONDETAILS_MRM_RT, new DelimitedFileImporter(),
+                Write("second.csv", header + "Caffeine,ES+,195.1,138.1,30,18,2.5\n"));
+
+            Assert.True(Run(importer, out ImportManager manager), importer.Report.StatusReport.ToString());
+
+            Assert.Equal(2.5, System.Convert.ToDouble(Scalar("SELECT RT FROM QuantitationDetails")), 3);
+            Assert.Equal(1L, Count("QuanIonDetails"));
+        }
+
+        [Fact]
+        public void OverwriteLinksStoredCompoundWithoutGroupsToStoredGroup()
+        {
+            Assert.True(Run(Importer(CompoundAndIonImporter.IMPORT_MODE.COMPOUNDS_ONLY, new DelimitedFileImporter(),
+                Write("first.csv", "name,groupname\nCaffeine,Stimulants\nTheine,\n")), out _));
+            SetPreferences(ImportPreferences.IMPORT_MODE_NEW_ITEM.ADD, ImportPreferences.IMPORT_MODE_EXISTING_ITEM.OVERWRITE, false);
+            var importer = Importer(CompoundAndIonImporter.IMPORT_MODE.COMPOUNDS_ONLY, new DelimitedFileImporter(),
+                Write("second.csv", "name,groupname\nTheine,Stimulants\n"));
+
+            Assert.True(Run(importer, out ImportManager manager), importer.Report.StatusReport.ToString());
+
+            Assert.Equal(2L, Count("CompoundsInGroups"));
+        }
+
+        [Fact]
         public void OverwriteDeletesStoredTraceMissingFromSecondImport()
         {
             ImportTwice(ImportPreferences.IMPORT_MODE_EXISTING_ITEM.OVERWRITE, "Caffeine,C8H10N4O2,ES+,195.1,138.1,35,18\n");

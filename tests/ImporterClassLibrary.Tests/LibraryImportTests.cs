@@ -28,9 +28,10 @@ namespace ImporterClassLibrary.Tests
             Assert.Equal(1, importer.Report.NumberOfErrors);
             Assert.Contains("CAS number [] of compound [Water] is not valid.", importer.Report.StatusReport.ToString());
             Assert.Equal(3L, Count("Compound"));
+            // Caffeine's second record, in b.msp, adds a trace and keeps its compound mass.
             Assert.Equal("194.19", Scalar("SELECT Mass FROM Compound WHERE Name = 'Caffeine'"));
             Assert.Equal(3L, Scalar("SELECT COUNT(*) FROM IonDetails i JOIN IonMode m ON m.IonModeID = i.IonModeID WHERE i.Type = 1 AND m.Name = 'ES+'"));
-            Assert.Equal(3L, Count("SIRAcquisitionDetails"));
+            Assert.Equal(4L, Count("SIRAcquisitionDetails"));
             Assert.Equal(79.1, System.Convert.ToDouble(Scalar("SELECT s.Mass FROM IonDetails i JOIN Compound c ON c.CompoundID = i.CompoundID " +
                 "JOIN SIRAcquisitionDetails s ON s.AcquisitionDetailsID = i.AcquisitionDetails1 WHERE c.Name = 'Benzene'")), 3);
         }
@@ -45,7 +46,9 @@ namespace ImporterClassLibrary.Tests
             Assert.Equal(0, importer.Report.NumberOfErrors);
             Assert.Equal(2L, Count("Compound"));
             Assert.Equal("herbicide", Scalar("SELECT Info FROM Compound WHERE Name = 'Atrazine'"));
+            // Simazine, listed twice without info, keeps its record's values.
             Assert.Equal("122-34-9", Scalar("SELECT CAS FROM Compound WHERE Name = 'Simazine'"));
+            Assert.Equal("201.66", Scalar("SELECT Mass FROM Compound WHERE Name = 'Simazine'"));
             Assert.Equal(0L, Count("IonDetails"));
             Assert.Contains("Added: 2", manager.Summary());
         }
@@ -82,6 +85,19 @@ namespace ImporterClassLibrary.Tests
             string report = importer.Report.StatusReport.ToString();
             Assert.Contains("Value [1000.5] of [Mass] is out of range for compound [Heavy], ion mode [ES+].", report);
             Assert.Contains("Value [101] of [CV] is out of range for compound [Loud], ion mode [ES+].", report);
+            Assert.Equal(0L, Count("Compound"));
+        }
+
+        [Fact]
+        public void IonDetailsIntoMRMTargetAreReportedAndNothingImported()
+        {
+            Mode = CompoundDatabase.TransMode.MRM;
+            var importer = MassLynx(LibraryImporter.IMPORT_MODE.COMPOUNDS_AND_IONDETAILS_TOF, Data("masslynx.txt"));
+
+            Assert.False(Run(importer, out ImportManager manager));
+
+            Assert.Equal(3, importer.Report.NumberOfErrors);
+            Assert.Contains("The target database is an MRM database; SIR data cannot be imported into it.", importer.Report.StatusReport.ToString());
             Assert.Equal(0L, Count("Compound"));
         }
 

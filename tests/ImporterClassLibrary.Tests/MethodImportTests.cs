@@ -1,11 +1,13 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Text.RegularExpressions;
 using CompoundDatabaseClassLibrary;
 using CompoundDatabaseClassLibrary.Actions;
 using ConeVoltageConversionClassLibrary;
+using ImporterClassLibrary.Preferences;
 using ResourceClassLibrary;
 using Xunit;
 
@@ -79,12 +81,24 @@ namespace ImporterClassLibrary.Tests
             return text;
         }
 
-        [Fact]
-        public void MRMMethodWithQuanMethodAnalysisAndMethod()
+        [Theory]
+        [InlineData("")]
+        [InlineData("de-DE")]
+        public void MRMMethodWithQuanMethodAnalysisAndMethod(string culture)
         {
             var importer = MethodImporter(Target, IonModes, Data("Caffeine_MRM.exp"), Data("Caffeine_MRM.quan"));
-
-            Assert.True(Run(importer, out ImportManager manager), importer.Report.StatusReport.ToString());
+            CultureInfo machine = CultureInfo.CurrentCulture;
+            ImportManager manager;
+            try
+            {
+                // The files' masses are written with a decimal point whatever the machine's culture.
+                System.Threading.Thread.CurrentThread.CurrentCulture = new CultureInfo(culture);
+                Assert.True(Run(importer, out manager), importer.Report.StatusReport.ToString());
+            }
+            finally
+            {
+                System.Threading.Thread.CurrentThread.CurrentCulture = machine;
+            }
 
             Assert.Equal(0, importer.Report.NumberOfErrors);
             Assert.Equal("58-08-2", Scalar("SELECT CAS FROM Compound WHERE Name = 'Caffeine'"));
@@ -103,6 +117,49 @@ namespace ImporterClassLibrary.Tests
             Assert.Equal(2L, Count("QuantitationDetails q JOIN Methods m ON m.MethodID = q.MethodID"));
             Assert.Equal(2L, Count("CompoundsInAnalyses c JOIN Analyses a ON a.AnalysisID = c.AnalysisID JOIN IonDetails i ON i.IonDetailsID = c.IonDetailsID"));
             Assert.Contains("Added: 2", manager.Summary());
+        }
+
+        [Fact]
+        public void QuanCompoundListedTwiceImportsOnce()
+        {
+            string text = File.ReadAllText(Data("Caffeine_MRM.quan"));
+            string quan = Write("twice.quan", text + "\n" + text.Substring(0, text.IndexOf("[Compound]\nName=Caffeine-d9")));
+            var importer = MethodImporter(Target, IonModes, Data("Caffeine_MRM.exp"), quan);
+
+            Assert.True(Run(importer, out ImportManager manager), importer.Report.StatusReport.ToString());
+
+            Assert.Equal(2L, Count("QuantitationDetails"));
+            Assert.Equal(Qd("QuantitationDetailsID", "Caffeine-d9"), Qd("IS1ID", "Caffeine"));
+        }
+
+        [Fact]
+        public void FunctionWithUnknownIonModeReportedAndNothingImported()
+        {
+            string ms = Write("ei.exp", File.ReadAllText(Data("Caffeine_MRM.exp")).Replace(
+                "IonMode=ES\nPolarity=Positive\nStartTime=0.5\n\n[Channel]\nName=Caffeine-d9", "IonMode=EI\nPolarity=Negative\nStartTime=0.5\n\n[Channel]\nName=Caffeine-d9"));
+            var importer = MethodImporter(Target, IonModes, ms, Data("Caffeine_MRM.quan"));
+
+            Assert.False(Run(importer, out ImportManager manager));
+
+            string report = AllReported(importer.Report);
+            Assert.Contains(ResourceMgr.GetStringFormatted("ErrorInvalidIonModeForMS", "[Caffeine-d9]", "[2]", "[0]", "[]"), report);
+            Assert.DoesNotContain(ResourceMgr.GetStringFormatted("ErrorIonModeIncompatibilities", ""), report);
+            Assert.Equal(0L, Count("Compound"));
+        }
+
+        [Fact]
+        public void SecondImportUnderIgnoreKeepsStoredTracesWithOneMainIon()
+        {
+            Assert.True(Run(MethodImporter(Target, IonModes, Data("Caffeine_MRM.exp"), Data("Caffeine_MRM.quan")), out _));
+            // The stored method is updated, so the quantitation details are inserted anew.
+            Prefs.AcquisitionImportPrefs.ExistingItemImportModeForExistingCompoundMIM = ImportPreferences.IMPORT_MODE_EXISTING_ITEM.IGNORE;
+            string ms = Write("changed.exp", File.ReadAllText(Data("Caffeine_MRM.exp")).Replace("SirMass2=110.1", "SirMass2=111.1"));
+            var importer = MethodImporter(Target, IonModes, ms, Quan("195.1 > 110.1", "195.1 > 111.1"));
+
+            Assert.True(Run(importer, out ImportManager manager), importer.Report.StatusReport.ToString());
+
+            Assert.Equal(0L, Count("MRMAcquisitionDetails WHERE ProductMass > 111.0 AND ProductMass < 111.2"));
+            Assert.Equal(Count("QuantitationDetails"), Count("QuanIonDetails WHERE Main = 1"));
         }
 
         [Theory]
