@@ -140,8 +140,8 @@ namespace ImporterClassLibrary
             // The count is compared with the instrument's limit using strict greater-than, so
             // exactly MaximumAllowedFunctions ion details are accepted; one more reports an error
             // and returns true.
-            int data = actionDataManager.AcquisitionTablesActionData.IonDetailsData.DataList.Count;
-            if (data > MSGlobals.CurrentInstrument.Config.MaximumAllowedFunctions)
+            int ionDetailsCount = actionDataManager.AcquisitionTablesActionData.IonDetailsData.DataList.Count;
+            if (ionDetailsCount > MSGlobals.CurrentInstrument.Config.MaximumAllowedFunctions)
             {
                 // The error is tallied in the reporter's error count as well as written to the
                 // status report.
@@ -172,12 +172,12 @@ namespace ImporterClassLibrary
         /// <returns>true if so, false otherwise</returns>
         protected bool AreIonModesCompatible()
         {
-            List<int> outputUnMatchedIonmodeNames = new List<int>();
+            List<int> unmatchedIonModeIDs = new List<int>();
             // The helper fills the list with the IDs that do not match; it is only formatted and
             // reported when the check fails.
-            if (!ionModeHelper.AreIonModesCompatible(ionModeIDsAlreadyProcessed, ref outputUnMatchedIonmodeNames))
+            if (!ionModeHelper.AreIonModesCompatible(ionModeIDsAlreadyProcessed, ref unmatchedIonModeIDs))
             {
-                string unMatchedList = ionModeHelper.Format(outputUnMatchedIonmodeNames, ", ");
+                string unMatchedList = ionModeHelper.Format(unmatchedIonModeIDs, ", ");
                 Report.OutputNewLine();
                 Report.Output(Reporter.MODE.ERROR, ResourceMgr.GetString("ErrorIonModeIncompatibilities"), Report.Format(unMatchedList));
                 return false;

@@ -961,7 +961,7 @@ namespace ImporterClassLibrary
         /// becomes the main ion and later ones become secondary ions until MAX_TARGET_IONS is
         /// reached.
         /// </summary>
-        private bool CreateQuantitationDetails(DataRow row, Actions.IonDetailsData idd, Actions.AcquisitionDetailsData @add,
+        private bool CreateQuantitationDetails(DataRow row, Actions.IonDetailsData idd, Actions.AcquisitionDetailsData add,
             string compoundName, string ionModeStr, out Actions.QuantitationDetailsData qdd)
         {
             qdd = this.DataMapHelp.FindQuantitationDetailsData(idd);
@@ -1008,7 +1008,7 @@ namespace ImporterClassLibrary
             qdd["UsePPM"] = false;
             qdd["MassWindow"] = 0.0f;
 
-            if (!this.CreateQuanIonDetailsData(idd, qdd, @add))
+            if (!this.CreateQuanIonDetailsData(idd, qdd, add))
             {
                 this.Report.Records.Add(compoundName, new RecordItem(Reporter.MODE.ERROR,
                     ResourceClassLibrary.ResourceMgr.GetString("ErrorQuanIonDetailsCreateFailure"),
@@ -1036,8 +1036,8 @@ namespace ImporterClassLibrary
                 result = false;
             }
 
-            UtilityClassLibrary.Limits<int> limits1 = MSGlobals.CurrentInstrument.Config.ConeVoltage;
-            if (!this.CheckDataIsWithinRange<int>(compoundName, ionModeStr, row, FIELD_CV, limits1))
+            UtilityClassLibrary.Limits<int> coneVoltageLimits = MSGlobals.CurrentInstrument.Config.ConeVoltage;
+            if (!this.CheckDataIsWithinRange<int>(compoundName, ionModeStr, row, FIELD_CV, coneVoltageLimits))
             {
                 if (this.importPrefsGeneral.StopOnError)
                 {
@@ -1075,8 +1075,8 @@ namespace ImporterClassLibrary
                 result = false;
             }
             
-            UtilityClassLibrary.Limits<int> limits2 = MSGlobals.CurrentInstrument.Config.ConeVoltage;
-            if (!this.CheckDataIsWithinRange<int>(compoundName, ionModeStr, row, FIELD_CV, limits2))
+            UtilityClassLibrary.Limits<int> coneVoltageLimits = MSGlobals.CurrentInstrument.Config.ConeVoltage;
+            if (!this.CheckDataIsWithinRange<int>(compoundName, ionModeStr, row, FIELD_CV, coneVoltageLimits))
             {
                 if (this.importPrefsGeneral.StopOnError)
                 {
@@ -1086,8 +1086,8 @@ namespace ImporterClassLibrary
                 result = false;
             }
             
-            UtilityClassLibrary.Limits<int> limits3 = MSGlobals.CurrentInstrument.Config.CollisionEnergy;
-            if (!this.CheckDataIsWithinRange<int>(compoundName, ionModeStr, row, FIELD_CE, limits3))
+            UtilityClassLibrary.Limits<int> collisionEnergyLimits = MSGlobals.CurrentInstrument.Config.CollisionEnergy;
+            if (!this.CheckDataIsWithinRange<int>(compoundName, ionModeStr, row, FIELD_CE, collisionEnergyLimits))
             {
                 if (this.importPrefsGeneral.StopOnError)
                 {
@@ -1225,13 +1225,13 @@ namespace ImporterClassLibrary
         {
             bool result = true;
 
-            object obj1 = this.GetColumnDataFromRow(row, FIELD_CAS);
-            object obj2 = cd.FindData("CAS");
-            result &= this.CheckForVariation(compoundNameP, cd, row, obj1, obj2, "ErrorCASVariation", FIELD_CAS);
+            object incomingValue = this.GetColumnDataFromRow(row, FIELD_CAS);
+            object existingValue = cd.FindData("CAS");
+            result &= this.CheckForVariation(compoundNameP, cd, row, incomingValue, existingValue, "ErrorCASVariation", FIELD_CAS);
 
-            obj1 = this.GetColumnDataFromRow(row, FIELD_FORMULA);
-            obj2 = cd.FindData("Formula");
-            result &= this.CheckForVariation(compoundNameP, cd, row, obj1, obj2, "ErrorFormulaVariation", FIELD_FORMULA);
+            incomingValue = this.GetColumnDataFromRow(row, FIELD_FORMULA);
+            existingValue = cd.FindData("Formula");
+            result &= this.CheckForVariation(compoundNameP, cd, row, incomingValue, existingValue, "ErrorFormulaVariation", FIELD_FORMULA);
 
             return result;
         }
@@ -1379,12 +1379,12 @@ namespace ImporterClassLibrary
 
         private object[] GetSearchData(DataRow row, string[] cdSearchHeaders)
         {
-            object[] data1 = new object[cdSearchHeaders.Length];
+            object[] searchData = new object[cdSearchHeaders.Length];
             for (int i = 0; i < cdSearchHeaders.Length; i++)
             {
-                data1[i] = row[cdSearchHeaders[i]];
+                searchData[i] = row[cdSearchHeaders[i]];
             }
-            return data1;
+            return searchData;
         }
 
         /// <summary>

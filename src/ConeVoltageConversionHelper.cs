@@ -21,10 +21,10 @@ namespace ImporterClassLibrary
             this.reporter = reporter;
         }
 
-        public bool ConvertConeVoltage(string compoundName, double sourcValue, AcquisitionDetailsData data)
+        public bool ConvertConeVoltage(string compoundName, double sourceValue, AcquisitionDetailsData data)
         {
             ConversionItem item = new ConversionItem();
-            item.SourceValue = sourcValue;
+            item.SourceValue = sourceValue;
 
             // The provider fills in ConvertedValue, AnalysisResult and Remarks on the item.
             bool result = this.provider.Convert(item);

@@ -302,12 +302,12 @@ namespace ImporterClassLibrary
 
                 // The link row is created through the factory and filled with references, and it
                 // does not need a map entry.
-                CompoundsInAnalysisData ger =
+                CompoundsInAnalysisData compoundsInAnalysisData =
                     actionDataManager.ActionsDataFactory.
                         CreateCompoundsInAnalysisActionData();
 
-                ger["AnalysisID"] = analysisData;
-                ger["IonDetailsID"] = ionDetailsData;
+                compoundsInAnalysisData["AnalysisID"] = analysisData;
+                compoundsInAnalysisData["IonDetailsID"] = ionDetailsData;
             }
             return true;
         }// end CreateDataActionsCompoundsInAnalysisTable
@@ -385,12 +385,12 @@ namespace ImporterClassLibrary
                 }
 
                 // Same as above. The link row only ties the pending compound to the pending group.
-                CompoundsInGroupsData ger =
+                CompoundsInGroupsData compoundsInGroupsData =
                     actionDataManager.ActionsDataFactory.
                         CreateCompoundInGroupsActionData();
 
-                ger["CompoundID"] = compData;
-                ger["GroupID"] = groupData;
+                compoundsInGroupsData["CompoundID"] = compData;
+                compoundsInGroupsData["GroupID"] = groupData;
             }
             return true;
         }// end CreateDataActionsCompoundsInGroupTable
@@ -764,13 +764,13 @@ namespace ImporterClassLibrary
             {
                 CompoundTypeDataRow dataRow = item.Value as CompoundTypeDataRow;
 
-                CompoundTypeData compoundData =
+                CompoundTypeData compoundTypeData =
                 actionDataManager.ActionsDataFactory.
                     CreateCompoundTypeActionData();
 
-                compoundData["Name"] = dataRow.Name;
+                compoundTypeData["Name"] = dataRow.Name;
 
-                compoundTypeIDMap.Add(dataRow.CompoundTypeID, compoundData);
+                compoundTypeIDMap.Add(dataRow.CompoundTypeID, compoundTypeData);
             }
             return true;
         }// end CreateDataActionsCompounTypeTable
@@ -847,19 +847,19 @@ namespace ImporterClassLibrary
                     return false;
                 }
 
-                bool[] foundACqArr = new bool[MAX_MASSES];
+                bool[] foundQuanIonArr = new bool[MAX_MASSES];
                 bool[] isMandatoryArr = new bool[MAX_MASSES];
                 QuanIonDetailsData[] qiddlist = new QuanIonDetailsData[MAX_MASSES];
 
-                foundACqArr[0] = FindMatchingQuanIonDetail(isMRM, dataRow.QuanIonDetails_ID1, out qiddlist[0], out isMandatoryArr[0]);
-                foundACqArr[1] = FindMatchingQuanIonDetail(isMRM, dataRow.QuanIonDetails_ID2, out qiddlist[1], out isMandatoryArr[1]);
-                foundACqArr[2] = FindMatchingQuanIonDetail(isMRM, dataRow.QuanIonDetails_ID3, out qiddlist[2], out isMandatoryArr[2]);
-                foundACqArr[3] = FindMatchingQuanIonDetail(isMRM, dataRow.QuanIonDetails_ID4, out qiddlist[3], out isMandatoryArr[3]);
-                foundACqArr[4] = FindMatchingQuanIonDetail(isMRM, dataRow.QuanIonDetails_ID5, out qiddlist[4], out isMandatoryArr[4]);
+                foundQuanIonArr[0] = FindMatchingQuanIonDetail(isMRM, dataRow.QuanIonDetails_ID1, out qiddlist[0], out isMandatoryArr[0]);
+                foundQuanIonArr[1] = FindMatchingQuanIonDetail(isMRM, dataRow.QuanIonDetails_ID2, out qiddlist[1], out isMandatoryArr[1]);
+                foundQuanIonArr[2] = FindMatchingQuanIonDetail(isMRM, dataRow.QuanIonDetails_ID3, out qiddlist[2], out isMandatoryArr[2]);
+                foundQuanIonArr[3] = FindMatchingQuanIonDetail(isMRM, dataRow.QuanIonDetails_ID4, out qiddlist[3], out isMandatoryArr[3]);
+                foundQuanIonArr[4] = FindMatchingQuanIonDetail(isMRM, dataRow.QuanIonDetails_ID5, out qiddlist[4], out isMandatoryArr[4]);
 
                 for (int i = 0; i < MAX_MASSES; ++i)
                 {
-                    if (isMandatoryArr[i] && (foundACqArr[i] == false))
+                    if (isMandatoryArr[i] && (foundQuanIonArr[i] == false))
                     {
                         Report.Output(Reporter.MODE.ERROR, "Error: Unable to import QuantitationDetails - No matching QuanIonDetails Found");
                         return false;
@@ -975,13 +975,13 @@ namespace ImporterClassLibrary
                 qdd[key] = null;
                 return true;
             }
-            QuantitationDetailsData isData = null;
-            if (quantitationDetailsIDMap.TryGetValue(id, out isData) == false)
+            QuantitationDetailsData referencedData = null;
+            if (quantitationDetailsIDMap.TryGetValue(id, out referencedData) == false)
             {
                 this.Report.Output(Reporter.MODE.ERROR, "Error: Unable to import QuantitationDetails - No matching " + key + "Found");
                 return false;
             }
-            qdd[key] = isData;
+            qdd[key] = referencedData;
             return true;
         }// end SwapIdForReference
 

@@ -462,12 +462,12 @@ namespace ImporterClassLibrary
                 else
                 {
                     //This is an error and should not happen
-                    string parentFileName = "Unknown";
                     string parentCompoundName = "Unknown";
+                    string parentIonModeStr = "Unknown";
 
-                    this.cyclicDependencyHelper.GetQuantitationDetailsInfo(qdd, ref parentFileName, ref parentCompoundName);
+                    this.cyclicDependencyHelper.GetQuantitationDetailsInfo(qdd, ref parentCompoundName, ref parentIonModeStr);
                     Report.Output(Reporter.MODE.ERROR, ResourceClassLibrary.ResourceMgr.GetString("ErrorQuantitationDetailCyclicDependenciesParent"),
-                                                           Report.Format(parentFileName), Report.Format(parentCompoundName));
+                                                           Report.Format(parentCompoundName), Report.Format(parentIonModeStr));
                     return false;
                 }
 
@@ -494,12 +494,12 @@ namespace ImporterClassLibrary
                     }
                     else
                     {
-                        string errorFileName = "Unknown";
                         string errorCompoundName = "Unknown";
-                        this.cyclicDependencyHelper.GetQuantitationDetailsInfo(qddDataMap.Qdd, ref errorFileName, ref errorCompoundName);
+                        string errorIonModeStr = "Unknown";
+                        this.cyclicDependencyHelper.GetQuantitationDetailsInfo(qddDataMap.Qdd, ref errorCompoundName, ref errorIonModeStr);
                         string errorType = cyclicDependencyHelper.GetErrorTypeFromKey(qddDataMap.Key);
                         Report.Output(Reporter.MODE.ERROR, ResourceClassLibrary.ResourceMgr.GetString("ErrorQuantitationDetailCyclicDependenciesChild"),
-                                           Report.Format(errorFileName), Report.Format(errorCompoundName), Report.Format(errorType));
+                                           Report.Format(errorCompoundName), Report.Format(errorIonModeStr), Report.Format(errorType));
                         return false;
                     }
                 }
@@ -761,25 +761,25 @@ namespace ImporterClassLibrary
 
         private ColumnParticleAction CreateColumnParticleUpdateAction(ColumnParticleData cpd, int ID)
         {
-            ColumnParticleAction pma = null;
+            ColumnParticleAction cpa = null;
             switch (this.importPrefsChromatography.ExistingItemImportMode)
             {
                 case ImportPreferences.IMPORT_MODE_EXISTING_ITEM.OVERWRITE:
                     cpd["ColumnParticleID"] = ID;
                     cpd.PopulateBlankData();
-                    pma = dbUpdater.ActionsFactory.CreateColumnParticleUpdateAction(cpd);
+                    cpa = dbUpdater.ActionsFactory.CreateColumnParticleUpdateAction(cpd);
                     break;
                 case ImportPreferences.IMPORT_MODE_EXISTING_ITEM.UPDATE:
 
                     cpd["ColumnParticleID"] = ID;
                     cpd.RemoveBlankData();
-                    pma = dbUpdater.ActionsFactory.CreateColumnParticleUpdateAction(cpd);
+                    cpa = dbUpdater.ActionsFactory.CreateColumnParticleUpdateAction(cpd);
                     break;
                 case ImportPreferences.IMPORT_MODE_EXISTING_ITEM.IGNORE:
                     this.tallyManager.ColumnParticleTally.Skipped++;
                     break;
             }
-            return pma;
+            return cpa;
         }
 
         private ColumnAction CreateColumnUpdateAction(ColumnData cd, int ID)
@@ -2219,23 +2219,23 @@ namespace ImporterClassLibrary
 
         private SIRAcquisitionDetailsAction CreateSIRAcquisitionDetailsAction(IonDetailsDataRow ionDetailsRow, AcquisitionDetailsData add, ActionType actionType)
         {
-            SIRAcquisitionDetailsAction maa = null;
+            SIRAcquisitionDetailsAction saa = null;
 
             switch (actionType)
             {
 
                 case ActionType.DELETE:
-                    maa = dbUpdater.ActionsFactory.CreateSIRAcquisitionDetailsDeleteAction();
+                    saa = dbUpdater.ActionsFactory.CreateSIRAcquisitionDetailsDeleteAction();
                     break;
                 case ActionType.UPDATE:
                     if (add != null)
                     {
-                        maa = dbUpdater.ActionsFactory.CreateSIRAcquisitionDetailsUpdateAction(add as SIRAcquisitionDetailsData);
+                        saa = dbUpdater.ActionsFactory.CreateSIRAcquisitionDetailsUpdateAction(add as SIRAcquisitionDetailsData);
                         this.tallyManager.AcquisitionDetailsTally.Updated++;
                     }
                     break;
             }
-            return maa;
+            return saa;
         }
 
         private AcquisitionDetailsData GetAcquisitionDetailsData(IonDetailsData idd, int index)
@@ -2968,14 +2968,14 @@ namespace ImporterClassLibrary
         {
             foreach(int ionDetailsID in ionDetailsIDs)
             {
-                IonDetailsDataRow matchingIonDetailsRow1 = this.importTargetDatabaseMap.DSHolder.IonDetailsDS.GetRow(ionDetailsID) as IonDetailsDataRow;
+                IonDetailsDataRow ionDetailsRow = this.importTargetDatabaseMap.DSHolder.IonDetailsDS.GetRow(ionDetailsID) as IonDetailsDataRow;
                 // Both values are unboxed as int, so the imported ion detail must already carry
                 // integer "IonModeID" and "Type" entries. Either one missing or holding another
                 // type throws, and the exception reaches the catch in ProcessActionDataObjects.
-                if ((int)idd["IonModeID"] == matchingIonDetailsRow1.IonModeID &&
-                    (int)idd["Type"] == matchingIonDetailsRow1.Type)
+                if ((int)idd["IonModeID"] == ionDetailsRow.IonModeID &&
+                    (int)idd["Type"] == ionDetailsRow.Type)
                 {
-                    return matchingIonDetailsRow1;
+                    return ionDetailsRow;
                 }
             }
             // Returns null when no existing ion detail for the compound has both the same ion mode

@@ -90,9 +90,9 @@ namespace ImporterClassLibrary
         /// </summary>
         private static int FindIDFromName(string name, DictionaryMgr.Dictionary_StringToId nameToIDMap)
         {
-            string nameNotUsedString = StringUtils.Prepare(name).ToLower();
+            string preparedName = StringUtils.Prepare(name).ToLower();
             int id = 0;
-            if (nameToIDMap.TryGetValue(nameNotUsedString, out id))
+            if (nameToIDMap.TryGetValue(preparedName, out id))
             {
                 return id;
             }

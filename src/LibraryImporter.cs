@@ -353,7 +353,7 @@ namespace ImporterClassLibrary
 			float mass = (float)libraryRec.Mass;
 			// The limits span exactly one point, so only an equal float mass counts as a
 			// duplicate. For example, 250.1 and 250.1001 are treated as distinct.
-			Limits<float> massLimitsA = GetMassLimits(mass);
+			Limits<float> massLimits = GetMassLimits(mass);
 
 			// Check if there is a trace that already contains the same value (only SIR mode).
 			for (int i = 1; i <= MSMethod.MAX_IONS; ++i)
@@ -366,7 +366,7 @@ namespace ImporterClassLibrary
 					// Ok to use this column.
 					SIRAcquisitionDetailsData sirad = objAddCol as SIRAcquisitionDetailsData;
 					float sirMass = Convert.ToSingle(sirad["Mass"]);
-					int where = massLimitsA.IsWithinRange(sirMass);
+					int where = massLimits.IsWithinRange(sirMass);
 
 					// It already exists.
 					if (where == 0)

@@ -735,9 +735,9 @@ namespace ImporterClassLibrary
                 string key = GetAcquisitionDetailsKey(index);
               
                 //Try the channel. Not found; try the next, etc..
-                object iDDForiAcqObj = idd.FindData(key);
+                object acqDetailsObj = idd.FindData(key);
 
-                if (iDDForiAcqObj != null && iDDForiAcqObj is AcquisitionDetailsData)
+                if (acqDetailsObj != null && acqDetailsObj is AcquisitionDetailsData)
                 {
                     // here we want the actual assigned data not the as a particular class type.
                     AcquisitionDetailsData data = idd.FindData(key) as AcquisitionDetailsData;
@@ -767,9 +767,9 @@ namespace ImporterClassLibrary
                 string key = GetAcquisitionDetailsKey(index);
 
                 //Try the channel. Not found; try the next, etc..
-                object iDDForiAcqObj = idd.FindData(key);
+                object acqDetailsObj = idd.FindData(key);
 
-                if (iDDForiAcqObj != null && iDDForiAcqObj is AcquisitionDetailsData)
+                if (acqDetailsObj != null && acqDetailsObj is AcquisitionDetailsData)
                 {
                     // here we want the actual assigned data not the as a particular class type.
                     AcquisitionDetailsData data = idd.FindData(key) as AcquisitionDetailsData;

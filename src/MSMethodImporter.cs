@@ -270,7 +270,7 @@ namespace ImporterClassLibrary
 			BusyControlStepper msMethodProgress = new BusyControlStepper(10, 30, count);
 
 			// Create data:
-			for (uint funcNumber = msMethod.GetFunctionCount(), n = 1; n <= funcNumber; n++)
+			for (uint funcCount = msMethod.GetFunctionCount(), n = 1; n <= funcCount; n++)
 			{
 				if (msMethodProgress.ShouldMoveToNextStep((int)n))
 					UpdateProgress(msMethodProgress.MoveToNextStep());
@@ -642,16 +642,16 @@ namespace ImporterClassLibrary
 		/// </summary>
 		private void UpdateCompound(CompoundData cd, AcquisitionFunction acqFunc, uint channel, bool isNew)
 		{
-			bool isFormula = false;
+			bool isMass = false;
 			float mass;
 			string formula = acqFunc.GetCompoundFormula(channel); 
 			if (Single.TryParse(formula, out mass))
 			{
-				isFormula = true;
+				isMass = true;
 			}
 			if (isNew)
 			{
-				if (isFormula)
+				if (isMass)
 				{	
 					cd["Formula"] = ""; 
 					cd["Mass"] = formula;
@@ -666,7 +666,7 @@ namespace ImporterClassLibrary
 			else
 			{
 				// Once we've determine if this is a formula or a mass, do not change this.
-				if (isFormula)
+				if (isMass)
 				{
 					if (!cd["Mass"].Equals(formula)) cd["Mass"] = "";
 				}

@@ -87,9 +87,9 @@ namespace ImporterClassLibrary.Preferences
         /// still writes its values back; not while the runtime shuts down, when Mono's registry
         /// can no longer save.
         /// </summary>
-        private void Dispose(bool d)
+        private void Dispose(bool disposing)
         {
-            if (d || !Environment.HasShutdownStarted)
+            if (disposing || !Environment.HasShutdownStarted)
             {
                 WriteToRegistry();
             }
