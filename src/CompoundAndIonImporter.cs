@@ -48,7 +48,7 @@ namespace ImporterClassLibrary
         private const string FIELD_COMPOUND_TYPE = "compoundtype";
 
         /// <summary>
-        /// Not referenced in the code shown.
+        /// Not referenced in this class.
         /// </summary>
         private const string SEPERATOR = "_%_";
 
@@ -61,7 +61,7 @@ namespace ImporterClassLibrary
         public CompoundAndIonImporter(CompoundDatabase targetDB, CompoundDatabase.TransMode transMode, 
             IonModeDataset ionModeDS, IMPORT_MODE importMode, FileImporter importer, string importFileName)
             : this(targetDB, transMode, ionModeDS, importMode, importer, importFileName, 
-                   (CompoundDatabaseClassLibrary.Actions.AnalysisData)null, (CompoundDatabaseClassLibrary.Actions.MethodData)null)
+                   null, null)
         {}
 
         private CVConversionClassLibrary.ConversionData conversionData = new CVConversionClassLibrary.ConversionData();
@@ -258,7 +258,7 @@ namespace ImporterClassLibrary
                     int total = table.Rows.Count;
                     // The stepper spreads progress over the range 20 to 30 across the rows of the
                     // table.
-                    BusyControlStepper stepper = new BusyControlStepper(20.0f, 30.0f, (float)(total));
+                    BusyControlStepper stepper = new BusyControlStepper(20.0f, 30.0f, total);
 
                     // rowIndex is incremented before each row is processed, so the first data row
                     // reports as 2. This matches a file whose first line is the header.
@@ -366,7 +366,7 @@ namespace ImporterClassLibrary
                 if (table.TableName == this.GetDataTableName())
                 {
                     int total = table.Rows.Count;
-                    BusyControlStepper stepper = new BusyControlStepper(20.0f, 30.0f, (float)(total));
+                    BusyControlStepper stepper = new BusyControlStepper(20.0f, 30.0f, total);
 
                     this.rowIndex = 1;
                     string prevCompoundName = "";
@@ -1194,8 +1194,7 @@ namespace ImporterClassLibrary
                     // obj is not null here, because a missing value leaves currentRT at 0, which
                     // is not negative.
                     string valStr = obj.ToString();
-                    string colStr = FIELD_RT;
-                    this.Report.Records.Add(compoundName, new RecordItem(Reporter.MODE.ERROR, ResourceClassLibrary.ResourceMgr.GetString("ErrorDataOutOfRange"), this.Report.Format(valStr), this.Report.Format(colStr), this.Report.Format(compoundName), this.Report.Format(ionModeStr)));
+                    this.Report.Records.Add(compoundName, new RecordItem(Reporter.MODE.ERROR, ResourceClassLibrary.ResourceMgr.GetString("ErrorDataOutOfRange"), this.Report.Format(valStr), this.Report.Format(FIELD_RT), this.Report.Format(compoundName), this.Report.Format(ionModeStr)));
                     this.Report.Records.Add(compoundName, new RecordItem(Reporter.MODE.GENERAL, this.ReportWhereData(FIELD_RT, row)));
                     return false;
                 }

@@ -93,8 +93,7 @@ namespace ImporterClassLibrary
 
 		private bool EvaluateDelimiterCharacter( string textLine, string findDelimChar )
 		{
-			string s = textLine;
-			string[] strings = s.Split( new string[] { findDelimChar }, System.StringSplitOptions.None );
+			string[] strings = textLine.Split( new string[] { findDelimChar }, System.StringSplitOptions.None );
 			if ( strings.Length > 1 ) 
 			{ 
 				// Sets the delimiter as a side effect. Later calls to CreateSchemaFile depend on
@@ -113,11 +112,9 @@ namespace ImporterClassLibrary
 		public override string GetConnectionString( string fileName )
 		{
 			string dir = Path.GetDirectoryName(fileName);
-			string connectionString = "";
 			// The base string must hold a {0} placeholder for the directory. With the "Unknown"
 			// fallback, the directory is simply not added.
-			connectionString = string.Format( base.GetConnectionString(), dir );
-			return connectionString;
+			return string.Format( base.GetConnectionString(), dir );
 		}
 
 

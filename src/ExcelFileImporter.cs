@@ -19,9 +19,7 @@ namespace ImporterClassLibrary
         /// </summary>
         public override string GetConnectionString(string fileName)
         {
-            string connectStr = "";
-            connectStr = string.Format(base.GetConnectionString(), fileName);
-            return connectStr;
+            return string.Format(base.GetConnectionString(), fileName);
         }
 
         /// <summary>
@@ -89,7 +87,6 @@ namespace ImporterClassLibrary
         private List<string> GetSheetNames(string fileName)
         {
             List<string> sheetNames = new List<string>();
-            string connectStr = GetConnectionString(fileName);
             DbProviderFactory factory = DbProviderFactories.GetFactory(GetProvider());
             using (DbConnection conn = factory.CreateConnection())
             {

@@ -518,8 +518,7 @@ namespace ImporterClassLibrary
         /// </summary>
         private bool RunActions()
         { 
-            bool success = true;
-            success = dbUpdater.RunActions();
+            bool success = dbUpdater.RunActions();
 
             if (!success)
             {
@@ -857,8 +856,7 @@ namespace ImporterClassLibrary
             switch (this.importPrefsCompound.NewItemImportMode)
             {
                 case ImportPreferences.IMPORT_MODE_NEW_ITEM.ADD:
-                    CompoundTypeAction cta = dbUpdater.ActionsFactory.CreateCompoundTypeInsertAction(ctd);
-                      return cta;
+                    return dbUpdater.ActionsFactory.CreateCompoundTypeInsertAction(ctd);
                 case ImportPreferences.IMPORT_MODE_NEW_ITEM.IGNORE:
                     this.tallyManager.CompoundTypeTally.Skipped++;
                   
@@ -869,8 +867,8 @@ namespace ImporterClassLibrary
         }
 
         /// <summary>
-        /// Group-style update for a compound type driven by the compound preference. No code shown
-        /// here calls it; CreateCompoundTypeUpdateAction is the one used.
+        /// Group-style update for a compound type driven by the compound preference. Nothing calls
+        /// it; CreateCompoundTypeUpdateAction is the one used.
         /// </summary>
         private CompoundTypeAction CreateGroupUpdateAction(CompoundTypeData ctd, int compoundTypeID)
         {
@@ -1276,8 +1274,7 @@ namespace ImporterClassLibrary
             switch (this.importPrefsCompound.NewItemImportMode)
             {
                 case ImportPreferences.IMPORT_MODE_NEW_ITEM.ADD:
-                    GroupAction groupAction = dbUpdater.ActionsFactory.CreateGroupInsertAction(gd);
-                    return groupAction; 
+                    return dbUpdater.ActionsFactory.CreateGroupInsertAction(gd);
                 case ImportPreferences.IMPORT_MODE_NEW_ITEM.IGNORE:
                     this.tallyManager.GroupTally.Skipped++;
                     break;
@@ -1509,8 +1506,7 @@ namespace ImporterClassLibrary
                 //No match
                 //In this case, we should ignore the importPrefsCompound.ExistingItemImportMode flag and just import the 
                 //new ionDetails
-                bool success = AddNewIonDetailsAndNewQuantitationDetails(cd, idd, hasQuantitationDetails);
-                return success;
+                return AddNewIonDetailsAndNewQuantitationDetails(cd, idd, hasQuantitationDetails);
             }
             else
             {
@@ -1967,7 +1963,7 @@ namespace ImporterClassLibrary
         {
             QuanIonDetailsData qid = actionDataMgr.ActionsDataFactory.CreateQuanIonDetailsActionData();
             qid["Main"] = isMainIon;
-            qid["Ratio"] = (float)ratio;
+            qid["Ratio"] = ratio;
             qid["UseInResponse"] = useInResponse;
             qid["AcquisitionDetailsID"] = add;
             return qid;

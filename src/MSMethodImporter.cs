@@ -232,9 +232,7 @@ namespace ImporterClassLibrary
 				return false;
 			}
 
-			bool success = CreateActionData();
-
-			return success;
+			return CreateActionData();
 		}
 
 		public virtual bool CreateActionData()

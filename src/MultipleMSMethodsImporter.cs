@@ -169,7 +169,7 @@ namespace ImporterClassLibrary
             int count = msImporters.Count;
             // Moves progress from 10 to 20 across the files; for example, 4 files advance about
             // 2.5 points per file.
-            BusyControlStepper msmsBCS = new BusyControlStepper(10f, 20f, (float)count);
+            BusyControlStepper msmsBCS = new BusyControlStepper(10f, 20f, count);
             int i = 0;
             foreach (MSMethodImporter importer in msImporters)
             {
@@ -323,7 +323,7 @@ namespace ImporterClassLibrary
             int count = msImporters.Count;
 
             // Continues the progress bar from 20 to 30.
-            BusyControlStepper msmsBCS = new BusyControlStepper(20f, 30f, (float)count);
+            BusyControlStepper msmsBCS = new BusyControlStepper(20f, 30f, count);
             int i = 0;
             foreach (MSMethodImporter importer in msImporters)
             {

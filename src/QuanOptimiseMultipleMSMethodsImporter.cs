@@ -114,7 +114,7 @@ namespace ImporterClassLibrary
             }
 
             // check number of functions
-            uint numFunc = (uint)((AcquisitionExperiment)importer.MSMethodExperiment).GetFunctionCount();
+            uint numFunc = importer.MSMethodExperiment.GetFunctionCount();
             // A method file must hold exactly one function; zero functions fails as well.
             if (numFunc != 1)
             {
@@ -122,7 +122,7 @@ namespace ImporterClassLibrary
                 return false;
             }
 
-            AcquisitionFunction func = ((AcquisitionExperiment)importer.MSMethodExperiment).GetFunction(1);
+            AcquisitionFunction func = importer.MSMethodExperiment.GetFunction(1);
             uint numChans = func.GetNumChannels();
             for (uint c = 0; c < numChans; c++)
             {

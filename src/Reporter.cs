@@ -31,8 +31,6 @@ namespace ImporterClassLibrary
         {
             if (progressUpdater != null)
             {
-                // The delegate is copied to a local before the call, so one that is cleared in
-                // between is not called.
                 progressUpdater(percent);
             }
         }

@@ -77,8 +77,7 @@ namespace ImporterClassLibrary
         private SummaryBuilder.SummaryItem AddSummaryItem(Reporter.MODE mode, string value)
         {
             List<SummaryBuilder.SummaryItem.FormattedRegion> colorRegions = GetColourRegions(mode, value.Length);
-            SummaryBuilder.SummaryItem item =  summaryBuilder.AddItem(value, colorRegions);
-            return item;
+            return summaryBuilder.AddItem(value, colorRegions);
         }
 
         /// <summary>

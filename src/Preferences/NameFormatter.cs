@@ -52,8 +52,7 @@ namespace ImporterClassLibrary.Preferences
         /// </summary>
         public string Format(string name)
         {
-            string newName = prefix + name + suffix;
-            return newName;
+            return prefix + name + suffix;
         }
 
         #endregion ///////////////////////////////////////////////////////////////
